@@ -43,7 +43,11 @@ static struct {
     Display *control, *data, *lookup;
     XRecordContext context;
     pthread_t thread;
-} hook;
+    /* Set once recording runs: an unhook before that would leave the thread recording. */
+    int started;
+    pthread_mutex_t lock;
+    pthread_cond_t start;
+} hook = { .lock = PTHREAD_MUTEX_INITIALIZER, .start = PTHREAD_COND_INITIALIZER };
 
 /* Window queries come from the UI thread; this connection is theirs alone. */
 static Display *query;
@@ -103,6 +107,12 @@ static int virtual_key(KeySym ks, int *extended)
 static void on_record(XPointer unused, XRecordInterceptData *d)
 {
     (void)unused;
+    if (d->category == XRecordStartOfData) {
+        pthread_mutex_lock(&hook.lock);
+        hook.started = 1;
+        pthread_cond_signal(&hook.start);
+        pthread_mutex_unlock(&hook.lock);
+    }
     if (d->category == XRecordFromServer && d->data_len > 0) {
         int type = d->data[0] & 0x7F, keycode = d->data[1];
         if (type == KeyPress || type == KeyRelease) {
@@ -150,6 +160,9 @@ uintptr_t SetWindowsHookExW(int id, HOOKPROC proc, void *module, uint32_t thread
     XSync(hook.control, False);
     hook.proc = proc;
     pthread_create(&hook.thread, NULL, record_thread, NULL);
+    pthread_mutex_lock(&hook.lock);
+    while (!hook.started) pthread_cond_wait(&hook.start, &hook.lock);
+    pthread_mutex_unlock(&hook.lock);
     return 1;
 }
 
@@ -163,7 +176,8 @@ int UnhookWindowsHookEx(uintptr_t handle)
     XCloseDisplay(hook.data);
     XCloseDisplay(hook.lookup);
     XCloseDisplay(hook.control);
-    memset(&hook, 0, sizeof hook);
+    hook.proc = NULL;
+    hook.started = 0;
     return 1;
 }
 
@@ -214,10 +228,11 @@ int GetWindowRect(uintptr_t window, RECT *rect)
     int x, y;
     if (query_display() && XGetWindowAttributes(query, (Window)window, &at) &&
         XTranslateCoordinates(query, (Window)window, at.root, 0, 0, &x, &y, &child)) {
-        rect->left = x;
-        rect->top = y;
-        rect->right = x + at.width;
-        rect->bottom = y + at.height;
+        /* As on Windows, the window's frame (its X border) counts as part of it. */
+        rect->left = x - at.border_width;
+        rect->top = y - at.border_width;
+        rect->right = x + at.width + at.border_width;
+        rect->bottom = y + at.height + at.border_width;
         ok = 1;
     }
     pthread_mutex_unlock(&query_lock);
