@@ -139,7 +139,7 @@ namespace TypingFireworks.Tests
 
             menu = OpenMenu();
             Assert.True(Item(menu, "잠깐 멈추기").Checked);
-            Assert.True(Item(menu, "이펙트 종류").DropDownItems.Cast<ToolStripMenuItem>().Single(i => i.Checked).Text == "픽셀");
+            Assert.Equal("픽셀", Item(menu, "이펙트 종류").DropDownItems.Cast<ToolStripMenuItem>().Single(i => i.Checked).Text);
 
             Assert.True(Autostart.IsEnabled(exe));
             Item(menu, "Windows 시작할 때 같이 실행").PerformClick();
