@@ -73,7 +73,7 @@ namespace TypingFireworks
         public double FreezeLeft { get { return freeze; } }
 
         /// <summary>Nothing left to draw: the overlay may hide.</summary>
-        public bool Idle { get { return particles.Count == 0 && SweepLeft <= 0; } }
+        public bool Idle { get { return particles.Count == 0 && SweepDone >= 1; } }
 
         public void Add(Particle p)
         {
@@ -122,8 +122,6 @@ namespace TypingFireworks
 
         /// <summary>How far the sweep has come, 0 to 1; 1 when none runs.</summary>
         public double SweepDone { get { return sweepTime > 0 ? Math.Min(1, sweepAge / sweepTime) : 1; } }
-
-        double SweepLeft { get { return sweepTime - sweepAge; } }
 
         public void Step(double dt)
         {
