@@ -119,7 +119,13 @@ namespace TypingFireworks
                 CloseIdle();
             }
 
-            for (int i = 0; i < Voices; i++) Close(voices[i]);
+            for (int i = 0; i < Voices; i++)
+            {
+                Close(voices[i]);
+                // Close keeps the header and buffer for a reopen; once the thread ends they go too.
+                Marshal.FreeHGlobal(voices[i].Header);
+                Marshal.FreeHGlobal(voices[i].Buffer);
+            }
         }
 
         void Start(Request r)
@@ -251,9 +257,10 @@ namespace TypingFireworks
         {
             stopping = true;
             wake.Set();
-            // The wait is bounded to one second; the thread closes every voice itself once it
-            // leaves its loop.
-            thread.Join(1000);
+            // The wait is bounded to one second; the thread closes every voice and frees its memory
+            // itself once it leaves its loop. The wake event goes only once the thread no longer
+            // waits on it.
+            if (thread.Join(1000)) wake.Dispose();
         }
     }
 }
