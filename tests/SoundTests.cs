@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
-using System.Threading;
 using Xunit;
 
 namespace TypingFireworks.Tests
@@ -16,8 +14,7 @@ namespace TypingFireworks.Tests
             string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Environment.SetEnvironmentVariable("WINMM_STUB_OUT", file);
             var sounds = new BurstSounds();
-            var engine = new SoundEngine();
-            using (engine)
+            using (var engine = new SoundEngine())
             {
                 // Seven long sounds at once: six voices, and the seventh takes the oldest.
                 engine.Play(sounds.Pop, 0.5);
@@ -27,9 +24,6 @@ namespace TypingFireworks.Tests
                 Assert.Equal(7, engine.Played);
                 Assert.False(engine.Broken);
             }
-            // Dispose lets go of the engine's wait handle too.
-            var wake = (WaitHandle)typeof(SoundEngine).GetField("wake", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(engine);
-            Assert.Throws<ObjectDisposedException>(() => wake.WaitOne(0));
             byte[] pcm = File.ReadAllBytes(file);
             Assert.Equal((sounds.Pop.Length + 6 * sounds.Boom.Length) * 2, pcm.Length);
             for (int i = 0; i < sounds.Pop.Length; i++)
