@@ -112,8 +112,8 @@ namespace TypingFireworks
                 double cos = Math.Cos(an), sin = Math.Sin(an);
                 // The 1e-6 guard keeps the division by zero away. reach is the distance from the
                 // centre to the screen edge along the angle.
-                double toSide = Math.Abs(cos) > 1e-06 ? s.Width / 2f / Math.Abs(cos) : double.MaxValue;
-                double toTop = Math.Abs(sin) > 1e-06 ? s.Height / 2f / Math.Abs(sin) : double.MaxValue;
+                double toSide = Math.Abs(cos) > 1e-6 ? s.Width / 2f / Math.Abs(cos) : double.MaxValue;
+                double toTop = Math.Abs(sin) > 1e-6 ? s.Height / 2f / Math.Abs(sin) : double.MaxValue;
                 double reach = Math.Min(toSide, toTop);
                 // Each line starts on the edge and points inward, covering 35–62% of the way to
                 // the centre.

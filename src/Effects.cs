@@ -117,7 +117,7 @@ namespace TypingFireworks
             {
                 // Every angle in this range has a negative sine, so each spark starts moving
                 // upward (negative y).
-                double an = Rand(-2.9845130209103035, -0.15707963267948966);
+                double an = Rand(-0.95 * Math.PI, -0.05 * Math.PI);
                 double sp = Rand(240, 680) * scale * intensity;
                 world.Add(new Particle { Kind = PKind.Spark, X = at.X, Y = at.Y, Vx = Math.Cos(an) * sp, Vy = Math.Sin(an) * sp, Width = Rand(1.4, 2.6) * scale, Gravity = 900 * scale, Drag = 2.5, Life = Rand(0.16, 0.38), Color = SparkColor(h) });
             }
@@ -207,7 +207,7 @@ namespace TypingFireworks
             int embers = level >= 2 ? (int)(6 * level * intensity) : 0;
             for (int i = 0; i < embers; i++)
             {
-                double an = Rand(-2.827433388230814, -0.3141592653589793);
+                double an = Rand(-0.9 * Math.PI, -0.1 * Math.PI);
                 double sp = Rand(120, 360) * scale;
                 world.Add(new Particle { Kind = PKind.Ember, X = at.X, Y = at.Y, Vx = Math.Cos(an) * sp, Vy = Math.Sin(an) * sp, Size = Rand(1.8, 3.4) * scale, Gravity = 160 * scale, Drag = 0.8, Life = Rand(0.9, 1.5), Color = Palette.Light((h + i) % 24) });
             }
@@ -473,7 +473,7 @@ namespace TypingFireworks
                 double dy = at.Y - from.Y;
                 double d = Math.Sqrt(dx * dx + dy * dy);
                 // When the chunk starts within 1 px of "from", it falls back to the upward fan.
-                double dir = d > 1 ? Math.Atan2(dy, dx) + Rand(-0.5, 0.5) : Rand(-2.9845130209103035, -0.15707963267948966);
+                double dir = d > 1 ? Math.Atan2(dy, dx) + Rand(-0.5, 0.5) : Rand(-0.95 * Math.PI, -0.05 * Math.PI);
                 double v = speed * Rand(0.6, 1.2);
                 // Every chunk also gets an extra upward kick.
                 world.Add(new Particle { Kind = PKind.Chunk, X = at.X, Y = at.Y, Vx = Math.Cos(dir) * v, Vy = Math.Sin(dir) * v - Rand(80, 220) * scale, Size = r, Poly = poly, Spin = Rand(-12, 12), Gravity = 1500 * scale, Drag = 1, Delay = delay, Life = Rand(life0, life1), Color = i % 3 == 0 ? Palette.Light(h) : Palette.Fill(h) });
@@ -544,7 +544,7 @@ namespace TypingFireworks
                     int lines = (int)Math.Round((5 + 2 * tier) * intensity);
                     for (int i = 0; i < lines; i++)
                     {
-                        double an = Rand(-2.9845130209103035, -0.15707963267948966);
+                        double an = Rand(-0.95 * Math.PI, -0.05 * Math.PI);
                         double rr = px * 0.55;
                         Wedge(at.X + Math.Cos(an) * rr, at.Y + Math.Sin(an) * rr, an, px * Rand(0.5, 0.9), Rand(2.5, 4.5) * scale, i % 3 == 2 ? Paper : Ink, Rand(0.14, 0.24), 0, 260 * scale);
                     }
@@ -553,7 +553,7 @@ namespace TypingFireworks
                     int pets = (int)Math.Round((3 + tier) * intensity);
                     for (int i = 0; i < pets; i++)
                     {
-                        double an = Rand(-2.9845130209103035, -0.15707963267948966);
+                        double an = Rand(-0.95 * Math.PI, -0.05 * Math.PI);
                         double sp = Rand(90, 260) * scale * intensity;
                         Petal(at.X, at.Y, Rand(5, 8) * scale, Math.Cos(an) * sp, Math.Sin(an) * sp, Rand(0.7, 1.1), 0);
                     }
@@ -582,7 +582,7 @@ namespace TypingFireworks
             {
                 case EffectStyle.Manga:
                     for (int i = 0; i < 4; i++)
-                        Wedge(at.X, at.Y + (i < 2 ? -3 : 4) * scale, i % 2 == 0 ? Math.PI : 0d, Rand(16, 28) * scale, 2.5 * scale, Ink, 0.2, 0, 180 * scale);
+                        Wedge(at.X, at.Y + (i < 2 ? -3 : 4) * scale, i % 2 == 0 ? Math.PI : 0, Rand(16, 28) * scale, 2.5 * scale, Ink, 0.2, 0, 180 * scale);
                     return true;
                 case EffectStyle.Sakura:
                     for (int i = 0; i < 2; i++) Petal(at.X, at.Y, Rand(4, 6) * scale, (i == 0 ? -1 : 1) * Rand(60, 140) * scale, Rand(-90, -30) * scale, Rand(0.6, 0.9), 0);
@@ -741,7 +741,7 @@ namespace TypingFireworks
             Color hit = Style == EffectStyle.Manga ? MenaceFill
                 : Style == EffectStyle.Sakura ? Color.FromArgb(255, 255, 80, 130)
                 : Color.FromArgb(255, 255, 70, 50);
-            Sprite s = glyphs.Text(CritWord(Style), (int)Math.Round(Math.Max(26 * scale, px * 1.0)), hit, Color.FromArgb(255, 255, 240, 220), Color.FromArgb(255, 50, 0, 10));
+            Sprite s = glyphs.Text(CritWord(Style), (int)Math.Round(Math.Max(26 * scale, px)), hit, Color.FromArgb(255, 255, 240, 220), Color.FromArgb(255, 50, 0, 10));
             if (s == null) return;
             world.RemoveTag(4);   // one critical word at a time
             world.Add(new Particle { Kind = PKind.Label, Tag = 4, Sprite = s, X = at.X + px * 1.5, Y = at.Y - px * 1.1, Vy = -50 * scale, Angle = -0.22, Scale0 = 2.9, Scale1 = 1.0, PopTime = 0.12, Life = 0.95, Unfrozen = true });
@@ -773,8 +773,8 @@ namespace TypingFireworks
                 double r = radius * (i % 2 == 0 ? (regular ? 1.0 : Rand(0.8, 1.15)) : (regular ? 0.42 : Rand(0.34, 0.48)));
                 shape[i] = new PointF((float)(Math.Cos(an) * r), (float)(Math.Sin(an) * r));
             }
-            double angle = regular ? 0d : Rand(0, 2 * Math.PI);
-            double spin = regular ? 0d : Rand(-1.5, 1.5);
+            double angle = regular ? 0 : Rand(0, 2 * Math.PI);
+            double spin = regular ? 0 : Rand(-1.5, 1.5);
             // Layers are added largest first, so c[0] is the rim, c[1] the body and c[2] the core.
             double[] grow = { 1.14, 1.0, 0.5 };
             for (int i = 0; i < 3; i++)
