@@ -191,7 +191,7 @@ namespace TypingFireworks
             world.Add(new Particle { Kind = PKind.Label, Tag = 5, Sprite = s, X = x, Y = y, Vy = -12, Scale0 = 1.8, Scale1 = 1, PopTime = 0.22, Life = 2.4, Delay = delay, Unfrozen = true });
         }
 
-        // --- slash verb ----------------------------------------------------
+        // --- slash skin ----------------------------------------------------
 
         // A cut through a single point.
         void PickCut(PointF on, bool line) => PickCut(on, line, on);
@@ -214,10 +214,10 @@ namespace TypingFireworks
             // The sign of the cross product tells which side of the cut the piece is on. Pieces on
             // opposite sides move apart.
             double side = nx * ry - ny * rx >= 0 ? 1 : -1;
-            double fail = Rand(0.8, 1.3) * speed, hop = Rand(0.2, 0.5) * speed;
-            // Moves perpendicular to the cut by fail, plus hop along it.
-            p.Vx = -ny * side * fail + nx * side * hop;
-            p.Vy = nx * side * fail + ny * side * hop;
+            double push = Rand(0.8, 1.3) * speed, hop = Rand(0.2, 0.5) * speed;
+            // Moves perpendicular to the cut by push, plus hop along it.
+            p.Vx = -ny * side * push + nx * side * hop;
+            p.Vy = nx * side * push + ny * side * hop;
             p.Spin = side * Rand(0.5, 2.5);   // cut pieces turn as they separate
             // Cut pieces fall more slowly than plain shards.
             p.Gravity *= 0.6;
@@ -328,8 +328,8 @@ namespace TypingFireworks
             {
                 // Spread along the blade, alternating sides.
                 double o = Rand(-1, 1) * half, side = i % 2 == 0 ? 1 : -1;
-                double fail = Rand(120, 420) * s, hop = Rand(-0.3, 0.3) * fail;
-                world.Add(new Particle { Kind = PKind.Spark, X = x + nx * o, Y = y + ny * o, Vx = -ny * side * fail + nx * hop, Vy = nx * side * fail + ny * hop, Width = Rand(1.2, 2.2) * Math.Max(1, s), Gravity = 300 * s, Drag = 4, Life = Rand(0.18, 0.4), Delay = delay, Color = i % 3 == 0 ? Steel : Paper });
+                double push = Rand(120, 420) * s, hop = Rand(-0.3, 0.3) * push;
+                world.Add(new Particle { Kind = PKind.Spark, X = x + nx * o, Y = y + ny * o, Vx = -ny * side * push + nx * hop, Vy = nx * side * push + ny * hop, Width = Rand(1.2, 2.2) * Math.Max(1, s), Gravity = 300 * s, Drag = 4, Life = Rand(0.18, 0.4), Delay = delay, Color = i % 3 == 0 ? Steel : Paper });
             }
         }
 

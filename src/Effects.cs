@@ -306,11 +306,11 @@ namespace TypingFireworks
                 if (string.IsNullOrEmpty(ch) || ch.Trim().Length == 0) continue;
                 // The default skin shifts the hue by index. Other skins advance their own colour
                 // step per letter.
-                int ch_h = plain ? (h + i) % 24 : StyleHue();
-                GlyphArt art = ch != "•" && ShowLetters ? glyphs.Glyph(ch, px, ch_h, 2) : null;
+                int letterHue = plain ? (h + i) % 24 : StyleHue();
+                GlyphArt art = ch != "•" && ShowLetters ? glyphs.Glyph(ch, px, letterHue, 2) : null;
                 if (art == null)
                 {
-                    Chunks(pos, 5, px * 0.14, px * 0.28, ch_h, Rand(420, 1100) * sp * scale, scale, 0.8, 1.4, at, 0);
+                    Chunks(pos, 5, px * 0.14, px * 0.28, letterHue, Rand(420, 1100) * sp * scale, scale, 0.8, 1.4, at, 0);
                     continue;
                 }
                 glyphCount++;
@@ -550,8 +550,8 @@ namespace TypingFireworks
                     }
                     return true;
                 case EffectStyle.Sakura:
-                    int pets = (int)Math.Round((3 + tier) * intensity);
-                    for (int i = 0; i < pets; i++)
+                    int petals = (int)Math.Round((3 + tier) * intensity);
+                    for (int i = 0; i < petals; i++)
                     {
                         double an = Rand(-0.95 * Math.PI, -0.05 * Math.PI);
                         double sp = Rand(90, 260) * scale * intensity;
@@ -561,10 +561,10 @@ namespace TypingFireworks
                     return true;
                 case EffectStyle.Pixel:
                     // Four or eight squares spaced evenly, the first one straight up.
-                    int white = tier >= 2 ? 8 : 4;
-                    for (int i = 0; i < white; i++)
+                    int squares = tier >= 2 ? 8 : 4;
+                    for (int i = 0; i < squares; i++)
                     {
-                        double an = 2 * Math.PI * i / white - Math.PI / 2;
+                        double an = 2 * Math.PI * i / squares - Math.PI / 2;
                         double sp = Rand(260, 420) * scale * intensity;
                         Square(at.X, at.Y, 3 * scale, Math.Cos(an) * sp, Math.Sin(an) * sp, Palette.Fill(RetroHues[(styleStep + i) % RetroHues.Length]), Rand(0.22, 0.32), 0, 5);
                     }
@@ -615,10 +615,10 @@ namespace TypingFireworks
                     }
                     return true;
                 case EffectStyle.Sakura:
-                    int pets = Math.Min(90, (int)((12 + 8 * level) * intensity));
-                    for (int i = 0; i < pets; i++)
+                    int petals = Math.Min(90, (int)((12 + 8 * level) * intensity));
+                    for (int i = 0; i < petals; i++)
                     {
-                        double an = 2 * Math.PI * i / pets + Rand(-0.1, 0.1);
+                        double an = 2 * Math.PI * i / petals + Rand(-0.1, 0.1);
                         double sp = Rand(200, 380) * Math.Sqrt(grow) * scale * intensity;
                         Petal(at.X, at.Y, Rand(5, 9) * scale, Math.Cos(an) * sp, Math.Sin(an) * sp, Rand(0.8, 1.3), 0);
                     }
@@ -658,8 +658,8 @@ namespace TypingFireworks
                     return true;
                 case EffectStyle.Sakura:
                     // Capped at 200. The count grows with line length and tier.
-                    int pet = Math.Min(200, (int)((50 + 4 * n + 12 * tier) * intensity));
-                    for (int i = 0; i < pet; i++)
+                    int petals = Math.Min(200, (int)((50 + 4 * n + 12 * tier) * intensity));
+                    for (int i = 0; i < petals; i++)
                     {
                         double an = Rand(0, 2 * Math.PI);
                         double s = Rand(300, 900) * sp * scale;
