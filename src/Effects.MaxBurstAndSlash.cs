@@ -37,10 +37,9 @@ namespace TypingFireworks
 
         void MaxScene(PointF at, double scale, RectangleF screen, float cx, float cy, int combo)
         {
-            double intensity = Intensity;
             world.Freeze(0.1);
             // Keeps any stronger shake already running.
-            world.Shake(Math.Max(16 * scale * intensity, world.ShakeLeft()), 0.8);
+            world.Shake(Math.Max(16 * scale * Intensity, world.ShakeLeft()), 0.8);
             world.Add(new Particle { Kind = PKind.Flash, X = at.X, Y = at.Y, Size = 20 * scale, Size2 = 240 * scale, Life = 0.35, Unfrozen = true, Color = FlashColor() });
             switch (Style)
             {
